@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="EmployeeDirectory.asmx.cs" Class="EmployeeDirectory.EmployeeDirectoryService" %>
