@@ -1,5 +1,6 @@
 // Calls the service over SOAP 1.1 as ../test.sh serves it, against the rows of data.sql.
 using System;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -71,6 +72,8 @@ namespace EmployeeDirectory.Tests {
 
             Assert.Equal("OK", (String)status.Attribute("code"));
             Assert.Equal("3", (String)employee.Attribute("id"));
+            // WriteLog's line reaches the host's output.
+            Assert.Contains("\tGetEmployeeByCode\t e003  \n", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../../run/host.log")));
         }
 
         [Theory]
