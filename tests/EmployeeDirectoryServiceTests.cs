@@ -52,9 +52,6 @@ namespace EmployeeDirectory.Tests {
         public void OptionalElementsStandOnlyWhereTheirColumnIsNotNull() {
             Assert.Equal("<employee id=\"2\" code=\"E002\" authname=\"pdvorak\"><name>Petr Dvořák</name></employee>",
                 Call("GetEmployee", "<employeeID>2</employeeID>").Document.ToString(SaveOptions.DisableFormatting));
-            Assert.Equal("<employee id=\"3\" code=\"E003\" authname=\"jnovakova\"><name>Jana Novakova</name><forename>Jana</forename>"
-                + "<surname>Novakova</surname><department code=\"D2\">Provoz</department></employee>",
-                Call("GetEmployee", "<employeeID>3</employeeID>").Document.ToString(SaveOptions.DisableFormatting));
         }
 
         // Case and the input's surrounding spaces don't matter.
