@@ -228,7 +228,7 @@ namespace EmployeeDirectory {
             OracleConnection connection;
             StringBuilder sqlStatement;
             XmlNode xmlNode;
-            String attributeValue;
+            String fieldValue;
             ArrayList parameters;
 
             // The whole mask is logged. A null mask throws here, before any status or document is
@@ -257,43 +257,43 @@ namespace EmployeeDirectory {
                 // 1=1 lets every condition start with " AND" whatever its position.
                 sqlStatement.Append(" WHERE 1=1");
                 foreach (XmlNode childXmlNode in xmlNode.ChildNodes) {
-                    attributeValue = childXmlNode.InnerText;
+                    fieldValue = childXmlNode.InnerText;
                     switch (childXmlNode.Name.ToLower()) {
                         case "employeecode":
-                            AppendLikeCondition(sqlStatement, parameters, "EMPLOYEE_CODE", attributeValue);
+                            AppendLikeCondition(sqlStatement, parameters, "EMPLOYEE_CODE", fieldValue);
                             break;
                         case "authname":
-                            AppendLikeCondition(sqlStatement, parameters, "AUTHNAME", attributeValue);
+                            AppendLikeCondition(sqlStatement, parameters, "AUTHNAME", fieldValue);
                             break;
                         case "name":
-                            AppendLikeCondition(sqlStatement, parameters, "NAME", attributeValue);
+                            AppendLikeCondition(sqlStatement, parameters, "NAME", fieldValue);
                             break;
                         case "surname":
-                            AppendLikeCondition(sqlStatement, parameters, "SURNAME", attributeValue);
+                            AppendLikeCondition(sqlStatement, parameters, "SURNAME", fieldValue);
                             break;
                         case "forename":
-                            AppendLikeCondition(sqlStatement, parameters, "FORENAME", attributeValue);
+                            AppendLikeCondition(sqlStatement, parameters, "FORENAME", fieldValue);
                             break;
                         case "email":
-                            AppendLikeCondition(sqlStatement, parameters, "EMAIL", attributeValue);
+                            AppendLikeCondition(sqlStatement, parameters, "EMAIL", fieldValue);
                             break;
                         case "positioncode":
-                            AppendLikeCondition(sqlStatement, parameters, "POSITION_CODE", attributeValue);
+                            AppendLikeCondition(sqlStatement, parameters, "POSITION_CODE", fieldValue);
                             break;
                         case "positionname":
-                            AppendLikeCondition(sqlStatement, parameters, "POSITION_NAME", attributeValue);
+                            AppendLikeCondition(sqlStatement, parameters, "POSITION_NAME", fieldValue);
                             break;
                         case "departmentcode":
-                            AppendLikeCondition(sqlStatement, parameters, "DEPARTMENT_CODE", attributeValue);
+                            AppendLikeCondition(sqlStatement, parameters, "DEPARTMENT_CODE", fieldValue);
                             break;
                         case "departmentname":
-                            AppendLikeCondition(sqlStatement, parameters, "DEPARTMENT_NAME", attributeValue);
+                            AppendLikeCondition(sqlStatement, parameters, "DEPARTMENT_NAME", fieldValue);
                             break;
                         case "locationcode":
-                            AppendLikeCondition(sqlStatement, parameters, "LOCATION_CODE", attributeValue);
+                            AppendLikeCondition(sqlStatement, parameters, "LOCATION_CODE", fieldValue);
                             break;
                         case "locationname":
-                            AppendLikeCondition(sqlStatement, parameters, "LOCATION_NAME", attributeValue);
+                            AppendLikeCondition(sqlStatement, parameters, "LOCATION_NAME", fieldValue);
                             break;
                         // Any child whose name is not listed, text and comment nodes included,
                         // makes the whole mask invalid. The loop still runs to the end.
